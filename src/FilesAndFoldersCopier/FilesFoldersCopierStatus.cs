@@ -1,0 +1,17 @@
+using System.Runtime.CompilerServices;
+using System.Windows;
+
+namespace Talvitra.FilesAndFoldersCopier
+{
+    /// <summary>
+    /// States of a file and folder copy run.
+    /// </summary>
+    public enum FilesFoldersCopierStatus
+    {
+        Stopped,
+        Started,
+        Indexing,
+        CopyingFolders,
+        CopyingFiles
+    }
+}

@@ -169,15 +169,15 @@ namespace Talvitra.Containers
         // Return an array of elements conpossed by "combining" the buffered and the queued elements.
         public new T[] ToArray()
         {
-            // Buffered items come first, followed by the queued items, so the result is not in
+            // Queued items come first, followed by the newer buffered items, so the result is in
             // arrival order.
             lock (_locker)
             {
                 var arrBuffer = _newElementsBuffer.ToArray();
                 var arrBase = base.ToArray();
                 var result = new T[arrBuffer.Length + arrBase.Length];
-                arrBuffer.CopyTo(result, 0);
-                arrBase.CopyTo(result, arrBuffer.Length);
+                arrBase.CopyTo(result, 0);
+                arrBuffer.CopyTo(result, arrBase.Length);
                 return result;
             }
         }

@@ -34,7 +34,7 @@ namespace Talvitra.Database
         private MySqlConnection mRemoteConn;
         private bool mLocalConnected;
         private bool mRemoteConnected;
-        private string mLocalConnectionData = "SERVER = 10.1.76.99; UID = db_user; PASSWORD = YOUR_PASSWORD;";
+        private string mLocalConnectionData = "SERVER = " + Settings.Default.TDDBLocalServer + "; UID = db_user; PASSWORD = YOUR_PASSWORD;";
         private string mRemoteConnectionData = "SERVER = " + Settings.Default.TDDBRemoteServer + "; UID = db_user; PASSWORD = YOUR_PASSWORD;";
 
 

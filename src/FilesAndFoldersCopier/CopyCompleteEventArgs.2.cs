@@ -2,7 +2,7 @@ using System;
 
 namespace Talvitra.FilesAndFoldersCopier
 {
-    public class CopyCompleteEventArgs : EventArgs
+    public partial class CopyCompleteEventArgs : EventArgs
     {
         /// <summary>
         /// The elapsed time for the whole copy is in milliseconds. Its int range covers about 24.8

@@ -5,7 +5,7 @@ namespace Talvitra.FilesAndFoldersCopier
     /// <summary>
     ///     Аргументы, возвращаемые эвентом CopyComplete.
     /// </summary>
-    public class CopyCompleteEventArgs : EventArgs
+    public partial class CopyCompleteEventArgs : EventArgs
     {
         /// <summary>
         /// Set only by the constructor, so handlers see a fixed value for the lifetime of the

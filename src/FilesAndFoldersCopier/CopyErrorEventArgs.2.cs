@@ -2,7 +2,7 @@ using System;
 
 namespace Talvitra.FilesAndFoldersCopier
 {
-    public class CopyErrorEventArgs : EventArgs
+    public partial class CopyErrorEventArgs : EventArgs
     {
         /// <summary>
         /// Message describes the failure as text only; no exception object is carried.

@@ -6,7 +6,7 @@ namespace Talvitra.FilesAndFoldersCopier
     ///     Возвращает путь к источнику и цели копирования, также исключение, при котором
     ///     произошла ошибка. Путь к источнику/цели может возвращать NULL.
     /// </summary>
-    public class CopyErrorEventArgs : EventArgs
+    public partial class CopyErrorEventArgs : EventArgs
     {
         /// <summary>
         /// Set only in the constructor, so the arguments never change after the event is raised.

@@ -31,6 +31,21 @@ namespace Talvitra.Properties
         
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("10.1.76.99")]
+        public string TDDBLocalServer
+        {
+            get
+            {
+                return ((string)(this["TDDBLocalServer"]));
+            }
+            set
+            {
+                this["TDDBLocalServer"] = value;
+            }
+        }
+        
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
         public string DataFileServer
         {

@@ -4,6 +4,7 @@
 # tests, and stops both again, pass or fail.
 set -euo pipefail
 cd "$(dirname "$0")"
+export PATH="$PATH:/usr/sbin:/sbin"
 
 need=""
 command -v mono >/dev/null || need="$need mono-complete"

@@ -91,8 +91,10 @@ namespace Talvitra.Tests
                 {
                     listener.AcceptTcpClient().Close();
                     using (listener.AcceptTcpClient())
+                    {
                         WaitFor(() => changes.Count == 3 && connection.IsConnected);
-                    Assert.Equal(new[] { true, false, true }, changes);
+                        Assert.Equal(new[] { true, false, true }, changes);
+                    }
 
                     connection.Disconnect();
                     Assert.False(connection.IsConnected);

@@ -41,10 +41,10 @@ namespace Talvitra.Database
         //Method should be used to form a connection to TD DB. A connection that is already established is kept
         public void Connect()
         {
-            // Each connection is opened only while its flag is false, so an established connection
-            // is kept. A failure is swallowed and leaves that flag false, so the next call
-            // retries.
-            if (mLocalConnected != true)
+            // Each connection is opened only while its flag is false or it is no longer open (a
+            // failed Ping() closes it), so an established connection is kept. A failure is
+            // swallowed and leaves that flag false, so the next call retries.
+            if (mLocalConnected != true || mLocalConn.State != ConnectionState.Open)
             {
                 try
                 {
@@ -57,7 +57,7 @@ namespace Talvitra.Database
                 }
             }
 
-            if (mRemoteConnected != true)
+            if (mRemoteConnected != true || mRemoteConn.State != ConnectionState.Open)
             {
                 try
                 {
@@ -99,6 +99,7 @@ namespace Talvitra.Database
             }
             catch (Exception exc)
             {
+                result?.Dispose();
                 throw new CouldNotConnectToDBException(exc.Message, exc);
             }
         }
@@ -150,20 +151,21 @@ namespace Talvitra.Database
             bool insertMode = false;
             
             string updateToken = "update";
+            string deleteToken = "delete";
             string insertToken = "insert";
             string selectToken = "select";
 
             try
             {
-                // The test is case-insensitive only through ToLower(). StartsWith means
-                // "selection..." also counts as a select.
-                if (sqlCommand.ToLower().StartsWith(selectToken) == true)
+                // The test is case-insensitive only through ToLower() and skips leading white space.
+                // StartsWith means "selection..." also counts as a select.
+                if (sqlCommand.TrimStart().ToLower().StartsWith(selectToken) == true)
                     selectMode = true;
 
-                if (sqlCommand.ToLower().StartsWith(updateToken) == true)
+                if (sqlCommand.TrimStart().ToLower().StartsWith(updateToken) == true || sqlCommand.TrimStart().ToLower().StartsWith(deleteToken) == true)
                     changeMode = true;
 
-                if (sqlCommand.ToLower().StartsWith(insertToken) == true)
+                if (sqlCommand.TrimStart().ToLower().StartsWith(insertToken) == true)
                     insertMode = true;
 
                 if (myConn != null)

@@ -54,9 +54,10 @@ namespace Talvitra.Maths
         {
             try
             {
-                // 4 and 6 give 24 / 2 = 12. Zero or negative inputs throw in GetGCD and are
-                // rethrown here with this prefix.
-                int lcm = ((num1 * num2) / GetGCD(num1, num2));
+                // 4 and 6 give 4 / 2 * 6 = 12. Dividing first keeps the product from overflowing; an
+                // LCM beyond int throws. Zero or negative inputs throw in GetGCD. Both are rethrown
+                // here with this prefix.
+                int lcm = checked((num1 / GetGCD(num1, num2)) * num2);
                 return lcm;
             }
             catch (Exception e)

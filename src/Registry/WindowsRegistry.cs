@@ -68,14 +68,17 @@ namespace Talvitra.Registry
         {
             try
             {
-                var _Result = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(masterKey).GetValue(key);
+                using (var _key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(masterKey))
+                {
+                    var _Result = _key.GetValue(key);
 
-                // Non-string values go through ToString: DWORD 5 gives "5", but a multi-string
-                // value gives "System.String[]".
-                if (_Result == null)
-                    return "";
-                else
-                    return _Result.ToString();
+                    // Non-string values go through ToString: DWORD 5 gives "5", but a multi-string
+                    // value gives "System.String[]".
+                    if (_Result == null)
+                        return "";
+                    else
+                        return _Result.ToString();
+                }
             }
             catch (Exception)
             {
@@ -187,7 +190,10 @@ namespace Talvitra.Registry
             {
                 // HKCU paths are not mirrored under Wow6432Node. Missing keys along the path are
                 // created.
-                Microsoft.Win32.Registry.CurrentUser.CreateSubKey(masterKey).SetValue(key, value);
+                using (var _key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(masterKey))
+                {
+                    _key.SetValue(key, value);
+                }
             }
             catch (Exception exp)
             {
@@ -205,12 +211,15 @@ namespace Talvitra.Registry
         {
             try
             {
-                var _Result = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(masterKey).GetValue(key);
+                using (var _key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(masterKey))
+                {
+                    var _Result = _key.GetValue(key);
 
-                if (_Result == null)
-                    return "";
-                else
-                    return _Result.ToString();
+                    if (_Result == null)
+                        return "";
+                    else
+                        return _Result.ToString();
+                }
             }
             catch (Exception)
             {

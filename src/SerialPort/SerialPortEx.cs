@@ -54,7 +54,8 @@ namespace Talvitra.SerialPort
             if (!_isDisposed)
             {
                 // Set before SafeDisconnect, which may call port.Dispose() and so re-enter this
-                // method. The flag makes that second call a no-op.
+                // method. The flag makes that second call a no-op. It is cleared at the end, so a
+                // port opened again after Close() is closed again by the next Close().
                 _isDisposed = true;
                 string error;
                 SafeDisconnect(this, out error);
@@ -62,6 +63,9 @@ namespace Talvitra.SerialPort
                 {
                     NotifyErrorMessage(error);
                 }
+
+                base.Dispose(disposing);
+                _isDisposed = false;
             }
 
             if (disposing)

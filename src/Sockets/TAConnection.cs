@@ -91,6 +91,9 @@ namespace Talvitra.Sockets
 
         private void DoConnect()
         {
+            // The new socket connects outside the lock and is stored only once connected, so an
+            // attempt from the reader thread does not hold up Send, Disconnect or Dispose.
+            var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             try
             {
                 lock (_locker)
@@ -98,22 +101,33 @@ namespace Talvitra.Sockets
                     // Any previous socket is closed first, so a repeated Connect replaces the
                     // connection rather than adding a second one.
                     DoDisconnect();
-                    Socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                    Socket.Connect(ConnectionAddress);
-                    if (!Socket.Connected)
+                }
+
+                socket.Connect(ConnectionAddress);
+                if (!socket.Connected)
+                {
+                    throw new TAException("Connection failed");
+                }
+
+                socket.NoDelay = true;
+                lock (_locker)
+                {
+                    // A Connect or Disconnect made while the reader thread was connecting wins.
+                    if (Socket != null || !_isReConnectionOn)
                     {
-                        throw new TAException("Connection failed");
+                        socket.Close();
+                        return;
                     }
 
-                    Socket.NoDelay = true;
+                    Socket = socket;
                     IsConnected = true;
                 }
             }
             catch (Exception)
             {
-                // On failure the half-built socket is closed and IsConnected reset before the
-                // exception reaches the caller.
-                DoDisconnect();
+                // On failure the half-built socket is closed before the exception reaches the
+                // caller; Socket and IsConnected were already reset above.
+                socket.Close();
                 throw;
             }
         }
@@ -214,36 +228,37 @@ namespace Talvitra.Sockets
                         var isDisconnected = true;
                         byte[] socketData = null;
 
-                        lock (_locker)
+                        // Reconnection runs only between Connect and Disconnect, only while no
+                        // socket exists, and never when ReconnectIntervalMs is 0. The attempt and
+                        // the wait after it run outside the lock.
+                        if (_isReConnectionOn && Socket == null && ReconnectIntervalMs != 0)
                         {
-                            // Reconnection runs only between Connect and Disconnect, only while no
-                            // socket exists, and never when ReconnectIntervalMs is 0.
-                            if (_isReConnectionOn && Socket == null && ReconnectIntervalMs != 0)
+                            try
                             {
-                                try
-                                {
-                                    DoConnect();
-                                }
-                                catch (Exception exp)
-                                {
-                                    NotifyError(new TAException("Connection error", exp));
-                                }
-
-                                // After a failed attempt, ReconnectIntervalMs is waited out in 10
-                                // ms steps so Dispose can cut the wait short.
-                                if (Socket == null)
-                                {
-                                    var startTime = DateTime.Now;
-                                    for (var i = 0; ((DateTime.Now - startTime).TotalMilliseconds < ReconnectIntervalMs) && _isReaderThreadActive;
-                                        i++)
-                                    {
-                                        Thread.Sleep(10);
-                                    }
-
-                                    continue;
-                                }
+                                DoConnect();
+                            }
+                            catch (Exception exp)
+                            {
+                                NotifyError(new TAException("Connection error", exp));
                             }
 
+                            // After a failed attempt, ReconnectIntervalMs is waited out in 10
+                            // ms steps so Dispose can cut the wait short.
+                            if (Socket == null)
+                            {
+                                var startTime = DateTime.Now;
+                                for (var i = 0; ((DateTime.Now - startTime).TotalMilliseconds < ReconnectIntervalMs) && _isReaderThreadActive;
+                                    i++)
+                                {
+                                    Thread.Sleep(10);
+                                }
+
+                                continue;
+                            }
+                        }
+
+                        lock (_locker)
+                        {
                             if (Socket != null)
                             {
                                 socketData = ReadDataFromSocket(Socket, out isDisconnected);

@@ -45,6 +45,10 @@ namespace Talvitra.Tests
 
                 Assert.Null(Db.sendSQL("UPDATE " + Table + " SET OemName = 'Changed' WHERE ProjectTmsID = " + id, connection));
                 Assert.Equal("Changed", Db.sendSQL(select, connection).Rows[0]["OemName"]);
+
+                Assert.Equal(1, Db.sendSQL("  " + select, connection).Rows.Count);
+                Assert.Null(Db.sendSQL("DELETE FROM " + Table + " WHERE ProjectTmsID = " + id, connection));
+                Assert.Equal(0, Db.sendSQL(select, connection).Rows.Count);
             }
         }
 
@@ -62,6 +66,17 @@ namespace Talvitra.Tests
 
             Db.Disconnect();
             Assert.Equal(1, Db.sendSQL("SELECT * FROM " + Table + " WHERE ProjectTmsID = " + id, DatabaseConnection.Remote).Rows.Count);
+
+            // A connection that the server closes is reported once and then opened again.
+            var connectionId = Db.sendSQL("SELECT CONNECTION_ID()", DatabaseConnection.Local).Rows[0][0];
+            using (var other = DBConnector.Connect("SERVER = 127.0.0.1; UID = db_user; PASSWORD = YOUR_PASSWORD;"))
+            {
+                var kill = new MySqlCommand("KILL @id", other);
+                kill.Parameters.AddWithValue("@id", connectionId);
+                kill.ExecuteNonQuery();
+            }
+            Assert.Throws<NoActiveConnectionToDBException>(() => Db.sendSQL("SELECT 1", DatabaseConnection.Local));
+            Assert.Equal(1, Db.sendSQL("SELECT 1", DatabaseConnection.Local).Rows.Count);
         }
 
         [Fact]

@@ -21,6 +21,7 @@ namespace Talvitra.Tests
         {
             Assert.Equal(6, FindGCDAndLCM.GetGCD(12, 18));
             Assert.Equal(12, FindGCDAndLCM.GetLCM(4, 6));
+            Assert.Equal(120000, FindGCDAndLCM.GetLCM(40000, 60000));
             Assert.Throws<Exception>(() => FindGCDAndLCM.GetGCD(0, 5));
             var e = Assert.Throws<Exception>(() => FindGCDAndLCM.GetLCM(-4, 6));
             Assert.StartsWith("Error occured while calculating Least Common Multiple", e.Message);

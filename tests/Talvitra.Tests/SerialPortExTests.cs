@@ -40,6 +40,18 @@ namespace Talvitra.Tests
         }
 
         [Fact]
+        public void ClosesAgainAfterReopen()
+        {
+            var port = new SerialPortEx(PortName, 9600);
+            for (var i = 0; i < 2; i++)
+            {
+                port.Open();
+                port.Close();
+                Assert.False(port.IsOpen);
+            }
+        }
+
+        [Fact]
         public void DisposeOfUnopenedPortReports()
         {
             var errors = new List<string>();

@@ -105,5 +105,51 @@ namespace Talvitra.Tests
                 }
             }
         }
+
+        [Fact]
+        public void ReconnectAttemptsDoNotHoldUpCallers()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var address = (IPEndPoint)probe.LocalEndpoint;
+            probe.Stop();
+
+            // After a refused attempt the reader waits out the interval.
+            var errors = new ConcurrentQueue<TAException>();
+            using (var connection = new TAConnection(address, 10000))
+            {
+                connection.OnError += errors.Enqueue;
+                Assert.Throws<SocketException>(() => connection.Connect());
+                WaitFor(() => errors.Count > 0);
+                var watch = Stopwatch.StartNew();
+                connection.Disconnect();
+                Assert.True(watch.ElapsedMilliseconds < 1000);
+            }
+
+            // With the listener's queue full, the reader's attempt after the peer drops hangs.
+            var listener = new TcpListener(address);
+            listener.Start(0);
+            var filler = new TcpClient();
+            try
+            {
+                using (var connection = new TAConnection(address, 10000))
+                {
+                    connection.Connect();
+                    var peer = listener.AcceptTcpClient();
+                    filler.Connect(address);
+                    peer.Close();
+                    WaitFor(() => !connection.IsConnected);
+                    Thread.Sleep(200);
+                    var watch = Stopwatch.StartNew();
+                    connection.Disconnect();
+                    Assert.True(watch.ElapsedMilliseconds < 1000);
+                }
+            }
+            finally
+            {
+                listener.Stop();
+                filler.Close();
+            }
+        }
     }
 }

@@ -1,6 +1,3 @@
-using System.Runtime.CompilerServices;
-using System.Windows;
-
 namespace Talvitra.FilesAndFoldersCopier
 {
     /// <summary>

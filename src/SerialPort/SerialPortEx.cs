@@ -78,7 +78,7 @@ namespace Talvitra.SerialPort
         /// BaseStream throws when the port is not open. The private internalSerialStream field is
         /// then read by reflection, and it may still be null if the port was never opened.
         /// </summary>
-        private static Stream GetInternalSerialStrem(System.IO.Ports.SerialPort port, out string retError)
+        private static Stream GetInternalSerialStream(System.IO.Ports.SerialPort port, out string retError)
         {
             retError = string.Empty;
             Stream internalSerialStream = null;
@@ -110,7 +110,7 @@ namespace Talvitra.SerialPort
 
         public static void SafeDisconnect(System.IO.Ports.SerialPort port, out string retError)
         {
-            Stream internalSerialStream = GetInternalSerialStrem(port, out retError);
+            Stream internalSerialStream = GetInternalSerialStream(port, out retError);
 
             // Without an internal stream there is no event loop to stop, so an ordinary Close and
             // Dispose suffice.

@@ -303,9 +303,9 @@ namespace Talvitra.Sockets
 
             // Readable with zero bytes available means the peer closed the connection. The poll
             // waits at most 1000 µs, i.e. 1 ms.
-            var part1 = s.Poll(1000, SelectMode.SelectRead);
-            var part2 = (s.Available == 0);
-            if (part1 && part2)
+            var isReadable = s.Poll(1000, SelectMode.SelectRead);
+            var isNothingAvailable = (s.Available == 0);
+            if (isReadable && isNothingAvailable)
                 return false;
             else
                 return true;

@@ -87,9 +87,9 @@ namespace Talvitra.Database
                 // The handler is attached before Open() so that it also sees the transition to the
                 // open state.
                 if (evtHandler != null)
-                    result.StateChange += new StateChangeEventHandler(evtHandler);
+                    result.StateChange += evtHandler;
                 result.Open();
-                System.Threading.Thread.Sleep(msDefaultWaitAfterConnect);
+                Thread.Sleep(msDefaultWaitAfterConnect);
                 
                 // Verify if we have a working connection: An exception will be raised is connection is not established
                 if (result.Ping() == false)

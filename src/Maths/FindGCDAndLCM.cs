@@ -57,8 +57,7 @@ namespace Talvitra.Maths
                 // 4 and 6 give 4 / 2 * 6 = 12. Dividing first keeps the product from overflowing; an
                 // LCM beyond int throws. Zero or negative inputs throw in GetGCD. Both are rethrown
                 // here with this prefix.
-                int lcm = checked((num1 / GetGCD(num1, num2)) * num2);
-                return lcm;
+                return checked((num1 / GetGCD(num1, num2)) * num2);
             }
             catch (Exception e)
             {
